@@ -32,6 +32,7 @@ using TELTATRO.ConsoleAsyncKit;
 using TELTATRO.ConsoleLicensingKit;
 using TELTATRO.TaskSchedulerKit;
 using Service.BuildNotifications.Client;
+using Task = System.Threading.Tasks.Task;
 using TELTATRO.CloudApiKit;
 using TELTATRO.CloudApiKit.Models;
 using TELTATRO.CloudApiKit.Models.Publication;
@@ -695,7 +696,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 									generatedTarget = outputFile.GeneratedTarget.ToFileSystemPath();
 								}
 
-								AppendLogBaseUrl = AppendLogTargetBaseUrl.ToPopRight();
+								AppendLogBaseUrl = AppendLogTargetBaseUrl?.ToPopRight();
 
 								await BuildCompletedAsync(generatedTarget, buildStatus.Warnings, buildStatus.Exceptions, buildStatus.IgnoredWarnings);
 							}
@@ -1143,6 +1144,19 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 		}
 
 		#region /// Licensing wrappers ///
+
+		/// <summary>
+		/// Creates the licensing wrapper once, for this program's product.
+		/// </summary>
+		private void InitializeLicenseWrapper()
+		{
+			if (mLicenseWrapper == null)
+			{
+				mLicenseWrapper = CreateLicensingWrapper(ExecContext, ProductConfiguration.Brand, RegistryRoot, ProductConfiguration.Name,
+					ProductConfiguration.Company, ProductConfiguration.ProductTitle, ProductConfiguration.ReleaseDate, ProductConfiguration.ProductKeyVersion,
+					ProductConfiguration.TrialVersion, ProductConfiguration.TrialLength, ReportSessionTimeoutError, RaiseCodedException);
+			}
+		}
 
 		private void CheckLicense()
 		{
@@ -2653,18 +2667,5 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 			error.WriteLine();
 		}
-	}
-
-	/// <summary>
-	/// Only FailNoOutput and FailNoDestinations refund a publish attempt. Fail counts as a failed
-	/// publish.
-	/// </summary>
-	enum PublishTargetStatus
-	{
-		None,
-		Success,
-		Fail,
-		FailNoOutput,
-		FailNoDestinations
 	}
 }
