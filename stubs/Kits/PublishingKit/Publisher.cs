@@ -165,7 +165,7 @@ namespace TELTATRO.PublishingKit
 		{
 		}
 
-		protected virtual IUrl DestinationFolder => new Url(Publisher.Directory, UrlParseOptions.UseFileSystem, UriKind.RelativeOrAbsolute).ToAbsolute(Publisher.ProjectFolder).ToFolder();
+		protected virtual IUrl DestinationFolder => new Url(Path.Combine(Publisher.ProjectFolder.ToFileSystemPath(), Publisher.Directory).TrimEnd('/') + "/", UrlParseOptions.UseFileSystem, UriKind.Absolute);
 
 		public override void Send()
 		{
