@@ -232,16 +232,17 @@ namespace TELTATRO.PublishingKit
 
 		public override void Send()
 		{
-			string root = string.Format("ftp://{0}:{1}/{2}", Publisher.Host, Publisher.ComputedPort, (Publisher.Directory ?? "").Trim('/'));
+			string root = string.Format("ftp://{0}:{1}", Publisher.Host, Publisher.ComputedPort);
 			var folders = new HashSet<string>();
 
 			foreach (IUrl file in SourceFiles())
 			{
-				string path = root.TrimEnd('/');
+				string[] parts = ((Publisher.Directory ?? "").Trim('/') + "/" + RelativePath(file)).Trim('/').Split('/');
+				string path = root;
 
-				foreach (string folder in RelativePath(file).Split('/').Reverse().Skip(1).Reverse())
+				for (int i = 0; i < parts.Length - 1; i++)
 				{
-					path += "/" + folder;
+					path += "/" + parts[i];
 
 					if (folders.Add(path))
 					{
@@ -256,7 +257,7 @@ namespace TELTATRO.PublishingKit
 					}
 				}
 
-				FtpWebRequest upload = Request(root.TrimEnd('/') + "/" + RelativePath(file), WebRequestMethods.Ftp.UploadFile);
+				FtpWebRequest upload = Request(path + "/" + parts[parts.Length - 1], WebRequestMethods.Ftp.UploadFile);
 				byte[] bytes = File.ReadAllBytes(file.ToFileSystemPath());
 
 				using (Stream stream = upload.GetRequestStream())
@@ -265,7 +266,7 @@ namespace TELTATRO.PublishingKit
 				}
 
 				upload.GetResponse().Dispose();
-				Publisher.ExecContext.LogLine("Publish", "Uploaded " + RelativePath(file));
+				Publisher.ExecContext.LogLine("Publish", "Uploaded " + upload.RequestUri);
 			}
 		}
 

@@ -1,0 +1,81 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
+{
+	public class PublishTests
+	{
+		[Fact]
+		public void ATargetPublishesToItsFolderDestination()
+		{
+			using (var sample = new Sample())
+			{
+				var result = sample.Run("-project", sample.Project, "-target", "Web", "-publishTarget");
+
+				Assert.Equal(0, result.Code);
+				Assert.True(File.Exists(sample["Published/Topics/Topic.htm"]));
+			}
+		}
+
+		[Fact]
+		public void CredentialsAreLookedUpByHostPortAndDirectory()
+		{
+			using (var sample = new Sample())
+			{
+				int port = ClosedPort();
+				sample.Write("Project/Destinations/Ftp.fldes", "<CatapultDestination PublishType=\"ftp\" Host=\"127.0.0.1\" Port=\"" + port + "\" Directory=\"site\" />");
+				sample.Write("Project/Targets/Web.fltar", "<CatapultTarget Type=\"HTML5\"><Destination Path=\"Ftp.fldes\" Publish=\"true\" /></CatapultTarget>");
+
+				// A credential that matches lets the transport try the server, which is not there.
+				foreach (string uri in new[] { "ftp://127.0.0.1:" + port + "/site", "127.0.0.1/site", "ftp://127.0.0.1" })
+				{
+					var sent = Publish(sample, "{\"" + uri + "\":{\"username\":\"u\",\"password\":\"p\"}}");
+					Assert.Equal(2, sent.Code);
+					Assert.Contains("Publish failed: ", sent.Error);
+					Assert.DoesNotContain("Unable to load credentials", sent.Error);
+				}
+
+				foreach (string uri in new[] { "ftp://127.0.0.1:" + (port + 1), "ftp://127.0.0.1/other", "https://127.0.0.1", "ftp://localhost" })
+				{
+					var refused = Publish(sample, "{\"" + uri + "\":{\"username\":\"u\",\"password\":\"p\"}}");
+					Assert.Equal(2, refused.Code);
+					Assert.Contains("Unable to load credentials for server: 127.0.0.1", refused.Error);
+				}
+			}
+		}
+
+		[Fact]
+		public void BadCredentialArgumentsShowTheFormatAndEndTheRun()
+		{
+			using (var sample = new Sample())
+			{
+				var invalid = Publish(sample, "{oops");
+				var unknownField = Publish(sample, "{\"ftp://h\":{\"user\":\"u\"}}");
+				var missingFile = sample.Run("-project", sample.Project, "-credentials-file", sample["none.json"]);
+
+				Assert.Equal(0, invalid.Code);
+				Assert.Contains("Invalid credentials format", invalid.Error);
+				Assert.Contains("Invalid credentials format", unknownField.Error);
+				Assert.Equal(0, missingFile.Code);
+				Assert.Contains("File not found", missingFile.Error);
+				Assert.False(Directory.Exists(sample["Output"]));
+			}
+		}
+
+		private static RunResult Publish(Sample sample, string credentials)
+		{
+			return sample.Run("-project", sample.Project, "-target", "Web", "-publishTarget", "-credentials", credentials);
+		}
+
+		private static int ClosedPort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+	}
+}
