@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using TELTATRO.AppKit;
 using TELTATRO.ConsoleLicensingKit;
 using TELTATRO.CoreKit;
@@ -72,14 +73,29 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 			return Start(new LicensedApplication(), args);
 		}
 
+		/// <summary>
+		/// Runs the program, capturing its console writers and, since Mono reopens standard output
+		/// and error when the output encoding is set, the process's own descriptors 1 and 2 as well.
+		/// </summary>
 		public static RunResult Start(CatapultCompilerConsoleApplication application, params string[] args)
 		{
 			TextWriter output = Console.Out, error = Console.Error;
+			var writers = new[] { new StringWriter(), new StringWriter() };
+			var files = new[] { Path.GetTempFileName(), Path.GetTempFileName() };
+			var saved = new int[2];
 			var result = new RunResult();
-			var outWriter = new StringWriter();
-			var errorWriter = new StringWriter();
-			Console.SetOut(outWriter);
-			Console.SetError(errorWriter);
+			Console.SetOut(writers[0]);
+			Console.SetError(writers[1]);
+
+			for (int fd = 1; fd <= 2; fd++)
+			{
+				saved[fd - 1] = dup(fd);
+
+				using (var file = File.OpenWrite(files[fd - 1]))
+				{
+					dup2(file.SafeFileHandle.DangerousGetHandle().ToInt32(), fd);
+				}
+			}
 
 			try
 			{
@@ -87,14 +103,32 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 			}
 			finally
 			{
+				Console.Out.Flush();
+				Console.Error.Flush();
+
+				for (int fd = 1; fd <= 2; fd++)
+				{
+					dup2(saved[fd - 1], fd);
+					close(saved[fd - 1]);
+				}
+
 				Console.SetOut(output);
 				Console.SetError(error);
 			}
 
-			result.Out = outWriter.ToString();
-			result.Error = errorWriter.ToString();
+			result.Out = writers[0] + File.ReadAllText(files[0]);
+			result.Error = writers[1] + File.ReadAllText(files[1]);
 			return result;
 		}
+
+		[DllImport("libc")]
+		private static extern int dup(int fd);
+
+		[DllImport("libc")]
+		private static extern int dup2(int fd, int target);
+
+		[DllImport("libc")]
+		private static extern int close(int fd);
 
 		public void Dispose()
 		{
