@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -43,6 +44,46 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 					Assert.Equal(2, refused.Code);
 					Assert.Contains("Unable to load credentials for server: 127.0.0.1", refused.Error);
 				}
+
+				// Without command-line credentials, those stored under the destination's registry key are used.
+				const string StoredKey = @"Software\TorbeTra Software\Flare\Destinations\Ftp";
+
+				using (var stored = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(StoredKey + @"\PasswordSafe\127.0.0.1"))
+				{
+					stored.SetValue("User", "u");
+					stored.SetValue("Password", "p");
+				}
+
+				try
+				{
+					string error = Publish(sample, null).Error;
+					Assert.Contains("Publish failed: ", error);
+					Assert.DoesNotContain("Unable to load credentials", error);
+				}
+				finally
+				{
+					Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(StoredKey);
+				}
+			}
+		}
+
+		[Fact]
+		public void ACentralDestinationNeedsCentralCredentials()
+		{
+			using (var sample = new Sample())
+			{
+				string central = Path.Combine(Path.GetTempPath(), "Central", "Web");
+				sample.Write("Project/Destinations/Central.fldes", "<CatapultDestination PublishType=\"central\" />");
+				sample.Write("Project/Targets/Web.fltar", "<CatapultTarget Type=\"HTML5\"><Destination Path=\"Central.fldes\" Publish=\"true\" /></CatapultTarget>");
+
+				var refused = Publish(sample, null);
+				var sent = Publish(sample, "{\"https://localhost\":{\"username\":\"u\",\"password\":\"p\"}}");
+
+				Assert.Equal(2, refused.Code);
+				Assert.Contains("Central server refused", refused.Error);
+				Assert.Equal(0, sent.Code);
+				Assert.True(File.Exists(Path.Combine(central, "Topics", "Topic.htm")));
+				Directory.Delete(central, true);
 			}
 		}
 
@@ -66,7 +107,8 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 
 		private static RunResult Publish(Sample sample, string credentials)
 		{
-			return sample.Run("-project", sample.Project, "-target", "Web", "-publishTarget", "-credentials", credentials);
+			string[] args = { "-project", sample.Project, "-target", "Web", "-publishTarget", "-credentials", credentials };
+			return sample.Run(credentials == null ? args.Take(5).ToArray() : args);
 		}
 
 		private static int ClosedPort()
