@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -20,7 +19,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 			using (var sample = new Sample())
 			using (var listener = new HttpListener())
 			{
-				string address = "http://127.0.0.1:" + FreePort() + "/";
+				string address = "http://127.0.0.1:" + Sample.FreePort() + "/";
 				var events = new List<JObject>();
 				listener.Prefixes.Add(address);
 				listener.Start();
@@ -70,7 +69,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 		{
 			using (var sample = new Sample())
 			{
-				var result = sample.Run("-project", sample.Project, "-target", "Web", "-remoteAddress", "http://127.0.0.1:" + FreePort() + "/");
+				var result = sample.Run("-project", sample.Project, "-target", "Web", "-remoteAddress", "http://127.0.0.1:" + Sample.FreePort() + "/");
 
 				Assert.Equal(0, result.Code);
 				Assert.True(File.Exists(sample["Output/Web/Default.htm"]));
@@ -116,15 +115,6 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 					GlobalVariables.IsTorbeTraCentralInstance = false;
 				}
 			}
-		}
-
-		private static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }

@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
@@ -25,7 +23,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 		{
 			using (var sample = new Sample())
 			{
-				int port = ClosedPort();
+				int port = Sample.FreePort();
 				sample.Write("Project/Destinations/Ftp.fldes", "<CatapultDestination PublishType=\"ftp\" Host=\"127.0.0.1\" Port=\"" + port + "\" Directory=\"site\" />");
 				sample.Write("Project/Targets/Web.fltar", "<CatapultTarget Type=\"HTML5\"><Destination Path=\"Ftp.fldes\" Publish=\"true\" /></CatapultTarget>");
 
@@ -109,15 +107,6 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 		{
 			string[] args = { "-project", sample.Project, "-target", "Web", "-publishTarget", "-credentials", credentials };
 			return sample.Run(credentials == null ? args.Take(5).ToArray() : args);
-		}
-
-		private static int ClosedPort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }

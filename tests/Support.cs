@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using TELTATRO.AppKit;
 using TELTATRO.ConsoleLicensingKit;
@@ -129,6 +131,18 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 
 		[DllImport("libc")]
 		private static extern int close(int fd);
+
+		/// <summary>
+		/// A loopback port that nothing listens on.
+		/// </summary>
+		public static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
 
 		public void Dispose()
 		{
