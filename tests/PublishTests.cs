@@ -62,6 +62,14 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 				{
 					Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(StoredKey);
 				}
+
+				// An SFTP destination with no port is on port 22. An SFTP publish goes on without
+				// credentials, so one that does not match fails in the transport as none would.
+				sample.Write("Project/Destinations/Ftp.fldes", "<CatapultDestination PublishType=\"sftp\" Host=\"127.0.0.1\" Directory=\"site\" />");
+				string none = Publish(sample, null).Error;
+				Assert.Contains("Publish failed: ", none);
+				Assert.NotEqual(none, Publish(sample, "{\"sftp://127.0.0.1:22/site\":{\"username\":\"u\",\"password\":\"p\"}}").Error);
+				Assert.Equal(none, Publish(sample, "{\"sftp://127.0.0.1:21/site\":{\"username\":\"u\",\"password\":\"p\"}}").Error);
 			}
 		}
 

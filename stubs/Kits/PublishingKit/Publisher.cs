@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using Renci.SshNet;
 using TELTATRO.CatapultProjectKit;
 using TELTATRO.CoreKit;
 
@@ -64,7 +65,7 @@ namespace TELTATRO.PublishingKit
 		public FileTransporter FileTransporter { get; private set; }
 		public bool UsesStoredCredentials => Method == PublishMethod.Ftp || Method == PublishMethod.Sftp;
 		public bool UsesClientCredentials { get; set; }
-		public int? ComputedPort => Port ?? 21;
+		public int? ComputedPort => Port ?? (Method == PublishMethod.Sftp ? 22 : 21);
 		public string CredentialDirectory => Directory?.Trim('/');
 
 		#region /// Settings ///
@@ -121,6 +122,8 @@ namespace TELTATRO.PublishingKit
 					return new FolderTransporter(publisher);
 				case PublishMethod.Ftp:
 					return new FtpTransporter(publisher);
+				case PublishMethod.Sftp:
+					return new SftpTransporter(publisher);
 				case PublishMethod.Central:
 					return new CentralTransporter(publisher);
 				default:
@@ -152,6 +155,34 @@ namespace TELTATRO.PublishingKit
 		protected string RelativePath(IUrl file)
 		{
 			return file.ToRelative(Publisher.SourceFolder).ToString();
+		}
+
+		/// <summary>
+		/// Each source file with its path on the server: <paramref name="root"/>, the publisher's
+		/// directory and the file's path in the output. Each folder on the way is handed to
+		/// <paramref name="createFolder"/> once.
+		/// </summary>
+		protected IEnumerable<Tuple<IUrl, string>> UploadPaths(string root, Action<string> createFolder)
+		{
+			var folders = new HashSet<string>();
+
+			foreach (IUrl file in SourceFiles())
+			{
+				string[] parts = ((Publisher.Directory ?? "").Trim('/') + "/" + RelativePath(file)).Trim('/').Split('/');
+				string path = root;
+
+				for (int i = 0; i < parts.Length - 1; i++)
+				{
+					path += "/" + parts[i];
+
+					if (folders.Add(path))
+					{
+						createFolder(path);
+					}
+				}
+
+				yield return Tuple.Create(file, path + "/" + parts[parts.Length - 1]);
+			}
 		}
 	}
 
@@ -233,32 +264,11 @@ namespace TELTATRO.PublishingKit
 		public override void Send()
 		{
 			string root = string.Format("ftp://{0}:{1}", Publisher.Host, Publisher.ComputedPort);
-			var folders = new HashSet<string>();
 
-			foreach (IUrl file in SourceFiles())
+			foreach (Tuple<IUrl, string> file in UploadPaths(root, MakeDirectory))
 			{
-				string[] parts = ((Publisher.Directory ?? "").Trim('/') + "/" + RelativePath(file)).Trim('/').Split('/');
-				string path = root;
-
-				for (int i = 0; i < parts.Length - 1; i++)
-				{
-					path += "/" + parts[i];
-
-					if (folders.Add(path))
-					{
-						try
-						{
-							Request(path, WebRequestMethods.Ftp.MakeDirectory).GetResponse().Dispose();
-						}
-						catch (WebException)
-						{
-							// The folder is already there.
-						}
-					}
-				}
-
-				FtpWebRequest upload = Request(path + "/" + parts[parts.Length - 1], WebRequestMethods.Ftp.UploadFile);
-				byte[] bytes = File.ReadAllBytes(file.ToFileSystemPath());
+				FtpWebRequest upload = Request(file.Item2, WebRequestMethods.Ftp.UploadFile);
+				byte[] bytes = File.ReadAllBytes(file.Item1.ToFileSystemPath());
 
 				using (Stream stream = upload.GetRequestStream())
 				{
@@ -270,6 +280,18 @@ namespace TELTATRO.PublishingKit
 			}
 		}
 
+		private void MakeDirectory(string path)
+		{
+			try
+			{
+				Request(path, WebRequestMethods.Ftp.MakeDirectory).GetResponse().Dispose();
+			}
+			catch (WebException)
+			{
+				// The folder is already there.
+			}
+		}
+
 		private FtpWebRequest Request(string uri, string method)
 		{
 			var request = (FtpWebRequest)WebRequest.Create(uri);
@@ -278,6 +300,45 @@ namespace TELTATRO.PublishingKit
 			request.UsePassive = Publisher.ConnectionMode == PublishConnectionModes.Passive;
 			request.Credentials = Publisher.AnonymousLogin ? new NetworkCredential("anonymous", "anonymous@") : new NetworkCredential(Publisher.User, Publisher.Password);
 			return request;
+		}
+	}
+
+	/// <summary>
+	/// Uploads the output with SSH.NET's SftpClient to Host, ComputedPort and Directory, logging in
+	/// with User and Password. A directory without a leading slash is under the user's home folder.
+	/// </summary>
+	public class SftpTransporter : FileTransporter
+	{
+		public SftpTransporter(Publisher publisher)
+			: base(publisher)
+		{
+		}
+
+		public override void Send()
+		{
+			using (var client = new SftpClient(Publisher.Host, Publisher.ComputedPort.Value, Publisher.User, Publisher.Password))
+			{
+				client.Connect();
+				string root = (Publisher.Directory ?? "").StartsWith("/") ? "" : client.WorkingDirectory.TrimEnd('/');
+
+				void CreateDirectory(string path)
+				{
+					if (!client.Exists(path))
+					{
+						client.CreateDirectory(path);
+					}
+				}
+
+				foreach (Tuple<IUrl, string> file in UploadPaths(root, CreateDirectory))
+				{
+					using (Stream stream = File.OpenRead(file.Item1.ToFileSystemPath()))
+					{
+						client.UploadFile(stream, file.Item2, true);
+					}
+
+					Publisher.ExecContext.LogLine("Publish", string.Format("Uploaded sftp://{0}:{1}{2}", Publisher.Host, Publisher.ComputedPort, file.Item2));
+				}
+			}
 		}
 	}
 }
