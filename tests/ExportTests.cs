@@ -59,6 +59,11 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 					Assert.Contains("Content/Topics/Topic.htm", entries);
 					Assert.Contains("Project/Targets/All.flbat", entries);
 					Assert.DoesNotContain(entries, e => e.EndsWith(".fluser"));
+
+					using (var project = new StreamReader(zip.GetEntry("Sample.flprj").Open()))
+					{
+						Assert.DoesNotContain("SourceControlProvider", project.ReadToEnd());
+					}
 				}
 			}
 		}

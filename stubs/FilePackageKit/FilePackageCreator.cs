@@ -20,8 +20,9 @@ namespace TELTATRO.FilePackageKit
 		public Dictionary<IUrl, IUrl> CopyFiles { get; } = new Dictionary<IUrl, IUrl>();
 
 		/// <summary>
-		/// Zips the files of the root folders under the project's folder, skipping those that match
-		/// ExcludeFilesPattern, then adds each existing source of CopyFiles under its package path.
+		/// Zips the project file at SourceUrl into the package's root and the files of the root folders
+		/// under the project's folder, skipping those that match ExcludeFilesPattern, then adds each
+		/// existing source of CopyFiles under its package path.
 		/// </summary>
 		public void CreatePackage(IUrl packageFile)
 		{
@@ -32,6 +33,8 @@ namespace TELTATRO.FilePackageKit
 
 			using (ZipArchive zip = ZipFile.Open(packageFile.ToFileSystemPath(), ZipArchiveMode.Create))
 			{
+				zip.CreateEntryFromFile(SourceUrl.ToFileSystemPath(), SourceUrl.Name);
+
 				var files = RootFolders.SelectMany(root => FileSystem.Shared.CollectFiles(folder.AddFolder(root), "*", FileTreeOperation.Recursive));
 
 				foreach (IUrl file in files.Where(f => !exclude.IsMatch(f.Name)))
