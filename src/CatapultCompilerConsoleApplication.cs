@@ -878,7 +878,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 		private int RunResolveVariableText(string projectSrc, string variableText)
 		{
-			Console.OutputEncoding = Encoding.UTF8;
+			Console.OutputEncoding = new UTF8Encoding(false);
 			
 			// The target argument is required here, and the result text goes to standard output in
 			// UTF-8.

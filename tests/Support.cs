@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Text;
 using TELTATRO.AppKit;
 using TELTATRO.ConsoleLicensingKit;
 using TELTATRO.CoreKit;
@@ -118,8 +119,9 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 				Console.SetError(error);
 			}
 
-			result.Out = writers[0] + File.ReadAllText(files[0]);
-			result.Error = writers[1] + File.ReadAllText(files[1]);
+			// The bytes as written: a byte-order mark stays in the text.
+			result.Out = writers[0] + Encoding.UTF8.GetString(File.ReadAllBytes(files[0]));
+			result.Error = writers[1] + Encoding.UTF8.GetString(File.ReadAllBytes(files[1]));
 			return result;
 		}
 
