@@ -44,9 +44,9 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 				}
 
 				// Without command-line credentials, those stored under the destination's registry key are used.
-				const string StoredKey = @"Software\TorbeTra Software\Flare\Destinations\Ftp";
+				string storedKey = string.Join(@"\", TELTATRO.CoreKit.Registry.Shared.Path.Skip(1)) + @"\Destinations\Ftp";
 
-				using (var stored = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(StoredKey + @"\PasswordSafe\127.0.0.1"))
+				using (var stored = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(storedKey + @"\PasswordSafe\127.0.0.1"))
 				{
 					stored.SetValue("User", "u");
 					stored.SetValue("Password", "p");
@@ -60,7 +60,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Tests
 				}
 				finally
 				{
-					Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(StoredKey);
+					Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(storedKey);
 				}
 
 				// An SFTP destination with no port is on port 22. An SFTP publish goes on without
