@@ -248,9 +248,9 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				FileSystem.Shared.CreateDirectory(logLocation.ToFolder());
 			}
 
-			// OpenOrCreate does not truncate, so an existing longer file keeps its trailing bytes
-			// after the new content. The log file names are GUID-based, which avoids this.
-			var result = new StreamWriter(new FileStream(logLocation.ToFileSystemPath(), FileMode.OpenOrCreate, FileAccess.Write))
+			// Create truncates an existing file, so no trailing bytes of an older, longer log remain
+			// after the new content.
+			var result = new StreamWriter(new FileStream(logLocation.ToFileSystemPath(), FileMode.Create, FileAccess.Write))
 			{
 				AutoFlush = true
 			};
@@ -1251,9 +1251,9 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 					}
 					else
 					{
-						// Falls back to the screen of the process handle when no primary screen is
-						// reported. On Mono the bounds stay empty and are never assigned.
-						bounds = Screen.FromHandle(Process.GetCurrentProcess().Handle).Bounds;
+						// Falls back to the screen of the process's main window when no primary screen
+						// is reported. On Mono the bounds stay empty and are never assigned.
+						bounds = Screen.FromHandle(Process.GetCurrentProcess().MainWindowHandle).Bounds;
 					}
 				}
 
@@ -1719,13 +1719,15 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 						var projectFolder = projectUrl.ToFolder().AddFolder("Target");
 						project = FileSystem.FindFirstFile(projectFolder, "*.flprj");
 					}
-					var outProj = new CatapultProject();
-					outProj.Load(project);
-					// The same target is located in the language project by swapping the source
-					// project folder prefix for the language project's folder.
-					var inputUrl = target.SourceUrl.ToReplacedPrefix(source.SourceUrl.ToFolder(), outProj.SourceUrl.ToFolder());
-					var outTarget = outProj.LoadTarget(inputUrl, false);
-					return outTarget?.ESGuidBase == target.ESGuidBase;
+					using (var outProj = new CatapultProject())
+					{
+						outProj.Load(project);
+						// The same target is located in the language project by swapping the source
+						// project folder prefix for the language project's folder.
+						var inputUrl = target.SourceUrl.ToReplacedPrefix(source.SourceUrl.ToFolder(), outProj.SourceUrl.ToFolder());
+						var outTarget = outProj.LoadTarget(inputUrl, false);
+						return outTarget?.ESGuidBase == target.ESGuidBase;
+					}
 				}
 			}
 
