@@ -394,7 +394,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 			if (!FileSystem.DoesFileExist(projUrl))
 			{
 				DisableJob(job);
-				this.RaiseCodedException(S.Get(9, "The project file {0} does not exist."), 2006, projUrl.ToFileSystemPath() );
+				this.RaiseCodedException(S.Get(9, "The project file {0} does not exist."), CatapultCompilerConsoleReturnCodes.ProjectFileDoesNotExist, projUrl.ToFileSystemPath() );
 			}
 
 			using (var proj = new CatapultProject())
@@ -418,7 +418,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 					if (!FileSystem.DoesFileExist(batchTargetUrl))
 					{
 						DisableJob(job);
-						this.RaiseCodedException(S.Get(194, "The batch file {0} does not exist."), 2007, batchTargetUrl.ToFileSystemPath());
+						this.RaiseCodedException(S.Get(194, "The batch file {0} does not exist."), CatapultCompilerConsoleReturnCodes.BatchFileDoesNotExist, batchTargetUrl.ToFileSystemPath());
 					}
 
 					var batchFile = proj.LoadBatchTarget(batchTargetUrl);
@@ -498,7 +498,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 					// project quietly processes zero targets.
 					if (targets.Count == 0)
 					{
-						this.RaiseCodedException(S.Get(198, "The target file {0} does not exist."), 2010, target);
+						this.RaiseCodedException(S.Get(198, "The target file {0} does not exist."), CatapultCompilerConsoleReturnCodes.TargetNotFound, target);
 					}
 				}
 				else
@@ -891,7 +891,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 			if (!FileSystem.DoesFileExist(projUrl))
 			{
-                this.RaiseCodedException(S.Get(9, "The project file {0} does not exist."), 2006, projUrl.ToFileSystemPath() );
+                this.RaiseCodedException(S.Get(9, "The project file {0} does not exist."), CatapultCompilerConsoleReturnCodes.ProjectFileDoesNotExist, projUrl.ToFileSystemPath() );
 			}
 
 			// An empty variable text loads nothing and still returns 0.
@@ -905,7 +905,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 					if (!FileSystem.DoesFileExist(targetUrl))
 					{
-						this.RaiseCodedException(S.Get(198, "The target file {0} does not exist."), 2010, targetUrl.ToFileSystemPath());
+						this.RaiseCodedException(S.Get(198, "The target file {0} does not exist."), CatapultCompilerConsoleReturnCodes.TargetNotFound, targetUrl.ToFileSystemPath());
 					}
 
 					CatapultTargetFile ctf = new CatapultTargetFile(p);
@@ -936,7 +936,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 			if (!FileSystem.DoesFileExist(projUrl))
 			{
 				DisableJob(job);
-                this.RaiseCodedException(S.Get(9, "The project file {0} does not exist."), 2006, projUrl.ToFileSystemPath() );
+                this.RaiseCodedException(S.Get(9, "The project file {0} does not exist."), CatapultCompilerConsoleReturnCodes.ProjectFileDoesNotExist, projUrl.ToFileSystemPath() );
 			}
 
 			bool result = false;
@@ -950,7 +950,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 				if (templateFileList.Count == 0)
 				{
-					this.RaiseCodedException(S.Get(199, "The export project file {0} does not exist."), 3001, settings);
+					this.RaiseCodedException(S.Get(199, "The export project file {0} does not exist."), CatapultCompilerConsoleReturnCodes.MissingExportProjectFiles, settings);
 				}
 
 				Url exportFileUrl = null;
@@ -971,12 +971,12 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 				if (exportFileUrl == null)
 				{
-					this.RaiseCodedException(S.Get(199, "The export project file {0} does not exist."), 3001, settings);
+					this.RaiseCodedException(S.Get(199, "The export project file {0} does not exist."), CatapultCompilerConsoleReturnCodes.MissingExportProjectFiles, settings);
 				}
 
 				if (!FileSystem.DoesFileExist(exportFileUrl))
 				{
-					this.RaiseCodedException(S.Get(199, "The export project file {0} does not exist."), 3001, exportFileUrl.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(199, "The export project file {0} does not exist."), CatapultCompilerConsoleReturnCodes.MissingExportProjectFiles, exportFileUrl.ToFileSystemPath());
 				}
 
 				// The file is first parsed without a project only to validate options. It is then
@@ -993,7 +993,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				catch (Exception)
 				{
 					DisableJob(job);
-                    this.RaiseCodedException(S.Get(200, "Unable to parse export project file {0}"), 3002, exportFileUrl.ToFileSystemPath() );
+                    this.RaiseCodedException(S.Get(200, "Unable to parse export project file {0}"), CatapultCompilerConsoleReturnCodes.ExportProjectFileOptionsError, exportFileUrl.ToFileSystemPath() );
 				}
 
 				// Every validation failure disables the scheduled job before raising a coded
@@ -1053,7 +1053,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 			if (!result)
 			{
-				return 3003;
+				return CatapultCompilerConsoleReturnCodes.ExportProjectFailed;
 			}
 
 			return 0;
@@ -1066,13 +1066,13 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				if (testOptions.TemplateFolder == null || testOptions.TemplateFolder.IsEmpty)
 				{
 					DisableJob(job);
-					this.RaiseCodedException(S.Get(214, "Unable to export project: The template path has not been set in the export project file."), 3007, sourcePath.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(214, "Unable to export project: The template path has not been set in the export project file."), CatapultCompilerConsoleReturnCodes.ExportProjectTemplateFolderNotSet, sourcePath.ToFileSystemPath());
 				}
 
 				if (string.IsNullOrEmpty( testOptions.TemplateName ))
 				{
 					DisableJob(job);
-					this.RaiseCodedException(S.Get(215, "Unable to export project: The template name has not been set in the export project file."), 3006, sourcePath.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(215, "Unable to export project: The template name has not been set in the export project file."), CatapultCompilerConsoleReturnCodes.ExportProjectTemplateNameNotSet, sourcePath.ToFileSystemPath());
 				}
 			}
 			else
@@ -1080,13 +1080,13 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				if (string.IsNullOrEmpty(testOptions.DestinationName))
 				{
 					DisableJob(job);
-					this.RaiseCodedException(S.Get(216, "Unable to export project: The export destination name has not been set in the export project file."), 3004, sourcePath.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(216, "Unable to export project: The export destination name has not been set in the export project file."), CatapultCompilerConsoleReturnCodes.ExportProjectDestinationNameNotSet, sourcePath.ToFileSystemPath());
 				}
 
 				if (string.IsNullOrEmpty(testOptions.DestinationPath))
 				{
 					DisableJob(job);
-                    this.RaiseCodedException(S.Get(217, "Unable to export project: The export destination path has not been set in the export project file."), 3005, sourcePath.ToFileSystemPath());
+                    this.RaiseCodedException(S.Get(217, "Unable to export project: The export destination path has not been set in the export project file."), CatapultCompilerConsoleReturnCodes.ExportProjectDestinationPathNotSet, sourcePath.ToFileSystemPath());
 				}
 			}
 
@@ -1095,14 +1095,14 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				if (testOptions.TargetPath == null || testOptions.TargetPath.IsEmpty)
 				{
 					DisableJob(job);
-					this.RaiseCodedException(S.Get(218, "Unable to export project: The export target file has not been set in the export project file."), 3008, sourcePath.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(218, "Unable to export project: The export target file has not been set in the export project file."), CatapultCompilerConsoleReturnCodes.ExportProjectTargetPathNotSet, sourcePath.ToFileSystemPath());
 				}
 
 				// Assumes the null check above raised, so TargetPath is not null here.
 				if (!testOptions.TargetPath.DoesFileExist())
 				{
 					DisableJob(job);
-                    this.RaiseCodedException(S.Get(219, "Unable to export project: The target file set in the export project file does not exist."), 3009, sourcePath.ToFileSystemPath());
+                    this.RaiseCodedException(S.Get(219, "Unable to export project: The target file set in the export project file does not exist."), CatapultCompilerConsoleReturnCodes.ExportProjectTargetPathNotFound, sourcePath.ToFileSystemPath());
 				}
 			}
 			else if (testOptions.DestinationType == ExportProjectType.MultipleContentFiles)
@@ -1110,7 +1110,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				if (string.IsNullOrEmpty(testOptions.ConditionTagExpression))
 				{
 					DisableJob(job);
-					this.RaiseCodedException(S.Get(220, "Unable to export project: The conditional expression has not been set in the export project file."), 3010, sourcePath.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(220, "Unable to export project: The conditional expression has not been set in the export project file."), CatapultCompilerConsoleReturnCodes.ExportProjectConditionalExpressionNotSet, sourcePath.ToFileSystemPath());
 				}
 			}
 			else if (testOptions.DestinationType == ExportProjectType.SingleContentFiles)
@@ -1118,7 +1118,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				if (string.IsNullOrEmpty(testOptions.FileTagExpression))
 				{
 					DisableJob(job);
-					this.RaiseCodedException(S.Get(221, "Unable to export project: The file tag expression has not been set in the export project file."), 3011, sourcePath.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(221, "Unable to export project: The file tag expression has not been set in the export project file."), CatapultCompilerConsoleReturnCodes.ExportProjectFileTagExpressionNotSet, sourcePath.ToFileSystemPath());
 				}
 			}
 			else if (testOptions.DestinationType == ExportProjectType.SelectedFiles)
@@ -1138,7 +1138,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				if (files.Count == 0)
 				{
 					DisableJob(job);
-					this.RaiseCodedException(S.Get(222, "Unable to export project: No files have been selected to export."), 3012, sourcePath.ToFileSystemPath());
+					this.RaiseCodedException(S.Get(222, "Unable to export project: No files have been selected to export."), CatapultCompilerConsoleReturnCodes.ExportProjectManualSelectionNoFiles, sourcePath.ToFileSystemPath());
 				}
 			}
 		}
