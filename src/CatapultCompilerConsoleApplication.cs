@@ -1435,7 +1435,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 			foreach (var destinationProfile in destinationProfilesWithSearches)
 			{
-				int destinationIndex = destinations++;
+				destinations++;
 
 				var destProfileUrl = destinationProfile.DestinationPath;
 
@@ -1815,9 +1815,9 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 							{
 								TaskSchedulerKit.Task task = worker.OpenTask(jobName);
 
-								foreach (object trigger in task.Triggers)
+								foreach (Trigger trigger in task.Triggers)
 								{
-									((Trigger)trigger).Disabled = true;
+									trigger.Disabled = true;
 								}
 
 								task.Save();
