@@ -757,9 +757,9 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 								CloudConnector = connector
 							};
 
-							var publishSuccess = await PublishTargetAsync(publishTargetSettings);
+							var publishStatus = await PublishTargetAsync(publishTargetSettings);
 
-							if (publishSuccess == PublishTargetStatus.Success)
+							if (publishStatus == PublishTargetStatus.Success)
 							{
 								allBuilds.PublishCount++;
 								pt.HasPublished = true;
@@ -768,8 +768,8 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 							}
 							else
 							{
-								if (publishSuccess == PublishTargetStatus.FailNoDestinations
-									|| publishSuccess == PublishTargetStatus.FailNoOutput)
+								if (publishStatus == PublishTargetStatus.FailNoDestinations
+									|| publishStatus == PublishTargetStatus.FailNoOutput)
 								{
 									// A publish with no enabled destinations or an empty output
 									// folder is not counted as an attempt, so it does not weigh
@@ -958,11 +958,11 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				// Search Export settings collection for a matching name:
 				foreach (Url a in templateFileList)
 				{
-					var targetRelative = a.ToRelative(proj.ExportProjectFileFolder).ToString();
-					var targetRelativeFile = a.ToRelativeFileName(proj.ExportProjectFileFolder);
+					var exportRelative = a.ToRelative(proj.ExportProjectFileFolder).ToString();
+					var exportRelativeFile = a.ToRelativeFileName(proj.ExportProjectFileFolder);
 
-					if (targetRelative.Equals(settings, StringComparison.InvariantCultureIgnoreCase)
-						|| targetRelativeFile.Equals(settings, StringComparison.InvariantCultureIgnoreCase))
+					if (exportRelative.Equals(settings, StringComparison.InvariantCultureIgnoreCase)
+						|| exportRelativeFile.Equals(settings, StringComparison.InvariantCultureIgnoreCase))
 					{
 						exportFileUrl = a;
 						break;
@@ -1361,7 +1361,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
 		private async Task<PublishTargetStatus> PublishTargetAsync(PublishTargetSettings targetSettings)
 		{
-			PublishTargetStatus publishSucceeded = PublishTargetStatus.None;
+			PublishTargetStatus publishStatus = PublishTargetStatus.None;
 			BuildStatusValues buildStatus = new BuildStatusValues();
 			mCurrentBuildStatus = buildStatus;
 
@@ -1470,10 +1470,10 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 						CloudPassword = targetSettings.CloudPassword,
 						CloudApiUrl = targetSettings.CloudApiUrl,
 						CloudBearerToken = targetSettings.CloudBearerToken,
-						df = destProfile,
-						dest = destProfileUrl,
-						files = files,
-						language = destinationProfile.Language,
+						DestinationFile = destProfile,
+						DestinationUrl = destProfileUrl,
+						Files = files,
+						Language = destinationProfile.Language,
 						CloudConnector = targetSettings.CloudConnector
 					};
 
@@ -1490,14 +1490,14 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 			// succeeded.
 			if (destinations == success)
 			{
-				publishSucceeded = PublishTargetStatus.Success;
+				publishStatus = PublishTargetStatus.Success;
 			}
 			else
 			{
-				publishSucceeded = PublishTargetStatus.Fail;
+				publishStatus = PublishTargetStatus.Fail;
 			}
 
-			return publishSucceeded;
+			return publishStatus;
 		}
 
 		// Returns the number of successful publishes. If the target has different output depending on the output language, this can be up to the number of languages put in totalLanguages, but typically this is just the publish success count (0 or 1)
@@ -1505,31 +1505,31 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 		{
 			// Returns 1 on a successful send and 0 on any credential failure or send exception.
 			// Failures are logged, never thrown.
-			var searchDestination = publishSettings.Target.GetSearchDestinationFile(publishSettings.dest);
-			Publisher p = Publisher.Create(publishSettings.df.PublishType);
-			IUrl publishFolder = publishSettings.language != null ? publishSettings.Target.OutputFolder.AddFolder(publishSettings.language)
+			var searchDestination = publishSettings.Target.GetSearchDestinationFile(publishSettings.DestinationUrl);
+			Publisher p = Publisher.Create(publishSettings.DestinationFile.PublishType);
+			IUrl publishFolder = publishSettings.Language != null ? publishSettings.Target.OutputFolder.AddFolder(publishSettings.Language)
 				: publishSettings.Target.OutputFolder;
 
-			p.OverwriteAllFiles = !publishSettings.df.PublishChangedOnly;
-			p.RemoveStaleFiles = publishSettings.df.RemoveStaleFiles;
-			p.Host = publishSettings.df.Host;
-			p.Directory = publishSettings.df.Directory;
-			p.AnonymousLogin = publishSettings.df.AnonymousLogin;
-			p.BasicLogin = publishSettings.df.BasicLogin;
-			p.Port = publishSettings.df.Port;
+			p.OverwriteAllFiles = !publishSettings.DestinationFile.PublishChangedOnly;
+			p.RemoveStaleFiles = publishSettings.DestinationFile.RemoveStaleFiles;
+			p.Host = publishSettings.DestinationFile.Host;
+			p.Directory = publishSettings.DestinationFile.Directory;
+			p.AnonymousLogin = publishSettings.DestinationFile.AnonymousLogin;
+			p.BasicLogin = publishSettings.DestinationFile.BasicLogin;
+			p.Port = publishSettings.DestinationFile.Port;
 			p.SourceFolder = publishFolder;
 			p.ProjectFolder = publishSettings.Project.SourceUrl.ToFolder();
-			p.Files = publishSettings.files;
-			p.UploadLogFile = publishSettings.df.UploadLogFile;
+			p.Files = publishSettings.Files;
+			p.UploadLogFile = publishSettings.DestinationFile.UploadLogFile;
 			p.Target = publishSettings.Target;
-			p.ConnectionMode = publishSettings.df.ConnectionMode;
+			p.ConnectionMode = publishSettings.DestinationFile.ConnectionMode;
 			p.ExecContext = ExecContext;
-			p.Url = publishSettings.df.Url;
+			p.Url = publishSettings.DestinationFile.Url;
 			p.SearchDestinationFileName = searchDestination?.NameWithoutExtension;
 			p.SearchDestinationUrl = searchDestination != null ? publishSettings.Target.Project.TryLoadDestination(searchDestination)?.Url : null;
 			p.BearerTokenValue = publishSettings.CloudBearerToken;
-			p.InitializeFileTransporter(publishSettings.df.PublishType);
-			Dictionary<string, string> connectionSettings = publishSettings.df.GetSettings();
+			p.InitializeFileTransporter(publishSettings.DestinationFile.PublishType);
+			Dictionary<string, string> connectionSettings = publishSettings.DestinationFile.GetSettings();
 
 			if (GlobalVariables.IsTorbeTraCentralInstance == false &&
 				(p.Method == PublishMethod.SqlDatabase
@@ -1537,14 +1537,14 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 			{
 				if (!p.AnonymousLogin)
 				{
-					var safe = new PasswordSafe(Publisher.SafeRegistryFolder, publishSettings.df.GetDestinationRegistry());
+					var safe = new PasswordSafe(Publisher.SafeRegistryFolder, publishSettings.DestinationFile.GetDestinationRegistry());
 					var host = p.Host;
 					var directory = p.Directory;
 
 					if (p.Method == PublishMethod.SqlDatabase)
-						host = publishSettings.df.Database;
+						host = publishSettings.DestinationFile.Database;
 
-					var registry = publishSettings.df.GetDestinationRegistry();
+					var registry = publishSettings.DestinationFile.GetDestinationRegistry();
 					try
 					{
 						safe.Load(registry);
@@ -1580,7 +1580,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 						if ((string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password))
 							&& p.Method != PublishMethod.SqlDatabase && p.Method != PublishMethod.Sftp)
 						{
-							LogError(publishSettings.Target.Name, string.Format(S.Get(183, "Publish failed: Unable to load credentials for server: {0}"), p.Host), SharedStrings.Publisher, publishSettings.df.SourceUrl, publishSettings.df.Project, 140005);
+							LogError(publishSettings.Target.Name, string.Format(S.Get(183, "Publish failed: Unable to load credentials for server: {0}"), p.Host), SharedStrings.Publisher, publishSettings.DestinationFile.SourceUrl, publishSettings.DestinationFile.Project, 140005);
 							return 0;
 						}
 
@@ -1681,7 +1681,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 				// The inner exception message is appended because the outer message alone is often
 				// too generic to diagnose a transport failure.
 				var errorMessage = $"{e.Message} {e.InnerException?.Message}";
-				LogError(publishSettings.Target.Name, string.Format(S.Get(187, "Publish failed: {0}"), errorMessage), SharedStrings.Publisher, publishSettings.df.SourceUrl, publishSettings.df.Project, 140006);
+				LogError(publishSettings.Target.Name, string.Format(S.Get(187, "Publish failed: {0}"), errorMessage), SharedStrings.Publisher, publishSettings.DestinationFile.SourceUrl, publishSettings.DestinationFile.Project, 140006);
 				return 0;
 			}
 
@@ -1850,7 +1850,7 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 		protected override string GetAppendedEntry(LogEntry e)
 		{
 			XmlNode logEntryNode = (new XmlNodeCreator("LogEntry")).Node;
-            IUrl reportsFolderBaseUrl = null;
+            IUrl entryFileUrl = null;
 
 			if (e.File != null)
 			{
@@ -1861,21 +1861,21 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 
                 if (CompilerSettings.Shared.LogDestination == LogDestination.Custom)
                 {
-                    reportsFolderBaseUrl = absoluteFileUrl;
+                    entryFileUrl = absoluteFileUrl;
                 }
                 else if (CompilerSettings.Shared.LogDestination == LogDestination.Reports)
 				{
-					reportsFolderBaseUrl = absoluteFileUrl.ToRelative(ReportsFolderBaseUrl);
+					entryFileUrl = absoluteFileUrl.ToRelative(ReportsFolderBaseUrl);
 				}
 				else
 				{
 				    // The per-target output folder is preferred, falling back to the general log
 				    // base.
 				    targetBaseUrl = AppendLogTargetBaseUrl ?? AppendLogBaseUrl;
-					reportsFolderBaseUrl = absoluteFileUrl.ToRelative(targetBaseUrl);
+					entryFileUrl = absoluteFileUrl.ToRelative(targetBaseUrl);
 				}
 
-				logEntryNode.SetAttribute("File", reportsFolderBaseUrl.ToString());
+				logEntryNode.SetAttribute("File", entryFileUrl.ToString());
 			}
 
 			logEntryNode.SetAttribute("Message", e.Message);
@@ -2536,14 +2536,14 @@ namespace TELTATRO.ConsoleCatapultCompilerKit
 			}
 
 			var projectFileName = S.Get(230, "project file");
-			var targetFileTarget = S.Get(231, "target name");
+			var targetName = S.Get(231, "target name");
 			var credentialsJsonName = S.Get(235, "credentials JSON");
 			var credentialsFilePathName = S.Get(236, "credentials file");
-			var exportFileTarget = S.Get(232, "export project file name");
+			var exportFileName = S.Get(232, "export project file name");
 
 			Console.WriteLine(S.Get(7, "Usage:"));
-			WriteLineIndented($"madbuild -project <{projectFileName}> [ -target <{targetFileTarget}> [-credentials <{credentialsJsonName}> | -credentials-file <{credentialsFilePathName}>]]");
-			WriteLineIndented($"madbuild -export <{projectFileName}> -settings <{exportFileTarget}>");
+			WriteLineIndented($"madbuild -project <{projectFileName}> [ -target <{targetName}> [-credentials <{credentialsJsonName}> | -credentials-file <{credentialsFilePathName}>]]");
+			WriteLineIndented($"madbuild -export <{projectFileName}> -settings <{exportFileName}>");
 
 			// @formatter:off
 			var exampleArguments = new List<(string name, string description)>

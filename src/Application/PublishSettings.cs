@@ -30,15 +30,15 @@ namespace TELTATRO.ConsoleCatapultCompilerKit.Application
     /// </summary>
     public class PublishSettings : PublishTargetSettings
     {
-        public CatapultDestinationFile df { get; set; }
+        public CatapultDestinationFile DestinationFile { get; set; }
 
-        public Url dest { get; set; }
+        public Url DestinationUrl { get; set; }
 
         /// <summary>
-        /// Holds the output files to send to dest.
+        /// Holds the output files to send to DestinationUrl.
         /// </summary>
-        public UrlList files { get; set; }
+        public UrlList Files { get; set; }
 
-        public string language { get; set; }
+        public string Language { get; set; }
     }
 }
